@@ -335,6 +335,38 @@ namespace ESpotterNER
             return npath;
         }
 
+        // recognise the entities of one page; getEntityListwithPosition then returns them
+        public int Annotator(string htmlContent, bool highlight)
+        {
+            originalHtmlContent = htmlContent;
+            entityFound = new ArrayList[entityType.Length];
+            int i;
+            for (i=0; i<entityFound.Length; i++)
+                entityFound[i] = new ArrayList();
+
+            // the text between the tags, each piece with its offset in the page
+            ArrayList segments = new ArrayList();
+            int start = 0;
+            foreach (Match tag in Regex.Matches(originalHtmlContent, "<[^>]*>"))
+            {
+                if (tag.Index > start)
+                    segments.Add(new htmlSegment(start, originalHtmlContent.Substring(start, tag.Index-start)));
+                start = tag.Index + tag.Length;
+            }
+            if (start < originalHtmlContent.Length)
+                segments.Add(new htmlSegment(start, originalHtmlContent.Substring(start)));
+            htmlSegments = (htmlSegment[])segments.ToArray(typeof(htmlSegment));
+
+            for (i=0; i<htmlSegments.Length; i++)
+                recogniseEntity(htmlSegments[i]);
+
+            // the proper nouns are classified by the lexicon, then by the CapPN patterns
+            int pn = Array.IndexOf(entityType, "PN");
+            recogniseEntityHT(pn);
+            recogniseEntityReg(pn);
+            return 1;
+        }
+
         private string recogniseEntity(htmlSegment Seg)
         {
             // Padding with spaces lets the \b anchors in the patterns match at the start and end
@@ -778,9 +810,8 @@ namespace ESpotterNER
                         if(stringToBeProcessed.Length > 16950)
                         {
                             int indexLength = stringToBeProcessed.IndexOf("|",16900);
-                            // Split chunks capture the match in a "base" group, which
-                            // recogniseEntityReg reads. The unsplit form below uses an unnamed
-                            // group, so "base" comes back empty for it.
+                            // Each chunk captures the match in a "base" group, which
+                            // recogniseEntityReg reads.
                             smallReg[t][v] = capRe+"(?<base>"+stringToBeProcessed.Substring(0,indexLength)+")"+capRe;
                             stringToBeProcessed = stringToBeProcessed.Substring(indexLength+1);
                         }
@@ -795,7 +826,7 @@ namespace ESpotterNER
                 {
                     smallReg[t] = new string[1];
                     if(notCap[t].ToString()!="")
-                        smallReg[t][0] = capRe+"("+notCap[t].ToString()+")"+capRe;  
+                        smallReg[t][0] = capRe+"(?<base>"+notCap[t].ToString()+")"+capRe;  
                 }    
             }
 
