@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml;
 using System.Data.OleDb;
+using ESpotterNER;
 namespace TableEditor
 {
 	/// <summary>
