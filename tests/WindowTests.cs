@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml;
 using TableEditor;
 using Xunit;
 
@@ -60,5 +62,83 @@ public class WindowTests
         {
             Environment.SetEnvironmentVariable("PATH", path);
         }
+    }
+
+    [Fact]
+    public void RunESpotterSavesThePickedFilesToOneXmlFile()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        Directory.CreateDirectory(dir);
+        File.WriteAllText(Path.Combine(dir, "page.html"), "<p>Sam Porter works on the Semantic Web.</p>");
+        File.WriteAllText(Path.Combine(dir, "notes.txt"), "Example Lab, 12 March 2005");
+        File.WriteAllText(Path.Combine(dir, "empty.txt"), "");
+        string saved = Path.Combine(dir, "out.xml");
+
+        PressRunESpotter("\"" + dir + "/page.html\" \"" + dir + "/notes.txt\" \"" + dir + "/empty.txt\"", saved);
+
+        XmlDocument xml = new XmlDocument();
+        xml.Load(saved);
+        XmlNodeList documents = xml.DocumentElement.SelectNodes("Document");
+        Assert.Equal(3, documents.Count);
+        Assert.Equal(dir + "/page.html", documents[0]["has-url"].InnerText);
+        Assert.Equal("9", documents[0]["has-document-size"].InnerText);
+        XmlElement person = (XmlElement)documents[0].SelectSingleNode("mentions-person/instance");
+        Assert.Equal("Sam Porter", person.GetAttribute("content"));
+        Assert.Equal("1", person.GetAttribute("pos"));
+        XmlElement research = (XmlElement)documents[0].SelectSingleNode("mentions-research-area/instance");
+        Assert.Equal("semantic web", research.GetAttribute("content"));
+        Assert.Equal("6", research.GetAttribute("pos"));
+        Assert.Equal("Semantic Web", research.GetAttribute("alias"));
+        Assert.Equal("Example Lab", documents[1].SelectSingleNode("mentions-organization/instance/@content").Value);
+        Assert.Equal("2", documents[1].SelectSingleNode("mentions-date/instance/@pos").Value);
+        Assert.Equal("0", documents[2]["has-document-size"].InnerText);
+        Assert.Equal(3, documents[2].ChildNodes.Count);
+    }
+
+    // Presses "Run ESpotter!" as a user does: each file dialog gets the next answer typed into its
+    // file name box and confirmed, and each message box gets OK.
+    static void PressRunESpotter(params string[] answers)
+    {
+        Queue<string> queue = new Queue<string>(answers);
+        using (Form1 form = new Form1())
+        using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer())
+        {
+            form.Show();
+            timer.Interval = 200;
+            timer.Tick += delegate
+            {
+                foreach (Form dialog in Application.OpenForms)
+                {
+                    if (dialog != form)
+                    {
+                        Answer(dialog, queue);
+                        break;
+                    }
+                }
+            };
+            timer.Start();
+            ((Button)form.Controls["button1"]).PerformClick();
+        }
+    }
+
+    static void Answer(Form dialog, Queue<string> answers)
+    {
+        foreach (Control control in AllControls(dialog))
+            if (control is ComboBox && ((ComboBox)control).DropDownStyle == ComboBoxStyle.DropDown)
+                control.Text = answers.Dequeue();
+        foreach (Control control in AllControls(dialog))
+            if (control is Button && (control.Text == "Open" || control.Text == "Save" || control.Text == "OK"))
+                ((Button)control).PerformClick();
+    }
+
+    static List<Control> AllControls(Control parent)
+    {
+        List<Control> controls = new List<Control>();
+        foreach (Control child in parent.Controls)
+        {
+            controls.Add(child);
+            controls.AddRange(AllControls(child));
+        }
+        return controls;
     }
 }
