@@ -21,11 +21,8 @@ public class RecogniserTests
 
     static List<string> Annotate(string page)
     {
-        lock (spotter)
-        {
-            spotter.Annotator(page, false);
-            return Found(spotter.getEntityListwithPosition());
-        }
+        spotter.Annotator(page, false);
+        return Found(spotter.getEntityListwithPosition());
     }
 
     [Fact]
@@ -55,10 +52,7 @@ public class RecogniserTests
     [Fact]
     public void ASecondPageDoesNotCarryTheFirstPagesEntities()
     {
-        lock (spotter)
-        {
-            Annotate("Sam Porter, PhD, 12 March 2005");
-            Assert.Empty(Annotate("nothing to find here"));
-        }
+        Annotate("Sam Porter, PhD, 12 March 2005");
+        Assert.Empty(Annotate("nothing to find here"));
     }
 }
