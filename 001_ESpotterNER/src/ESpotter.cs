@@ -399,7 +399,10 @@ namespace ESpotterNER
         private int recogniseEntityHT(int index)
         {
             int j;
-            for (j=0; j< entityFound[index].Count; j++)
+            // An entity moved to its own type goes to the end of this list; count stops the loop
+            // before it is looked at again.
+            int count = entityFound[index].Count;
+            for (j=0; j< count; j++)
             {
                 string result = ((eachEntity)this.entityFound[index][j]).content;
                 // Only lexicon terms with CapPN "True" are in lexiconHT (see constructHashTable).
@@ -409,10 +412,7 @@ namespace ESpotterNER
                     int k;
                     for (k=0; k<entityType.Length; k++)
                     {
-                        // The lookup here uses ToLower without Trim. An entity with surrounding
-                        // spaces passes Contains above but then looks up a missing key, so
-                        // ToString throws.
-                        if(entityType[k].Trim() == lexiconHT[result.ToLower()].ToString().Trim())
+                        if(entityType[k].Trim() == lexiconHT[result.ToLower().Trim()].ToString().Trim())
                         {
                             int position = ((eachEntity)entityFound[index][j]).position;
                             entityFound[k].Add(new eachEntity(result,position));
@@ -423,6 +423,7 @@ namespace ESpotterNER
                     // same index again. If the type is not found, the entity is still dropped.
                     this.entityFound[index].Remove(entityFound[index][j]);
                     j--;
+                    count--;
                 }
             }
             return 1;
@@ -431,7 +432,9 @@ namespace ESpotterNER
         private int recogniseEntityReg(int index)
         {
             int j=0;
-            for (j=0; j< entityFound[index].Count; j++)
+            // As in recogniseEntityHT, an entity moved to its own type is not looked at again.
+            int count = entityFound[index].Count;
+            for (j=0; j< count; j++)
             {
                 bool flag = false;
                 string result = ((eachEntity)this.entityFound[index][j]).content;
@@ -455,6 +458,7 @@ namespace ESpotterNER
                                 entityFound[k].Add(new eachEntity(result,(re.Groups["base"]).ToString(),position));
                             this.entityFound[index].Remove(entityFound[index][j]);
                             j--;
+                            count--;
                             flag=true;
                             break;
                         }
@@ -487,9 +491,9 @@ namespace ESpotterNER
                     {
                         if(!colorTypeHT.Contains(entityTypeMapping[j]))
                         {
-                            // dicIndex grows with each type that has an entity, so the 20-entry
-                            // colorHtml runs out after 20 such types.
-                            colorTypeHT.Add(entityTypeMapping[j], colorHtml[dicIndex]);
+                            // Each new mapping takes the colour at the index colorIndexHT records
+                            // for it; after 20 mappings the colours repeat.
+                            colorTypeHT.Add(entityTypeMapping[j], colorHtml[colorHtmlIndex % colorHtml.Length]);
                             colorIndexHT.Add(entityTypeMapping[j], colorHtmlIndex);
                             colorHtmlIndex++;
                         }
@@ -657,9 +661,8 @@ namespace ESpotterNER
 
             foreach (DataRowView drpn in dvPNTable)
             {
-                // Only the first PN/EU row is used, and it is added with no leading '|'. When that
-                // type also has other patterns, the first named group is closed by the loop below
-                // and this group sits next to it.
+                // Only the first PN/EU row is used. It is added after the type's other patterns,
+                // with the same trailing '|', so the loop below wraps them all in the PN group.
                 if(drpn["TypeVa"].ToString().Trim()=="PN" && drpn["LangVa"].ToString().Trim()=="EU")
                 {
                     int t;
@@ -667,7 +670,7 @@ namespace ESpotterNER
                     {
                         if(entityType[t]=="PN")
                         {
-                            notCap[t].Append("(?<"+entityType[t]+">"+capRe+drpn["PatternVa"].ToString().Trim()+capRe+")");
+                            notCap[t].Append("("+capRe+drpn["PatternVa"].ToString().Trim()+capRe+")"+"|");
                             break;
                         }
                     }
@@ -798,8 +801,8 @@ namespace ESpotterNER
                 int shortLineNum = notCap[t].ToString().Length/16900;
                 if(shortLineNum > 0)
                 {
-                    // With shortLineNum+1 slots and cuts at around 16900 each, every slot is
-                    // filled before the loop ends.
+                    // With shortLineNum+1 slots and cuts at around 16900 each, the text can run
+                    // out before the last slot; a slot left over stays null.
                     smallReg[t] = new string[shortLineNum+1];
                     string stringToBeProcessed = notCap[t].ToString();
                     int v;
@@ -817,7 +820,8 @@ namespace ESpotterNER
                         }
                         else
                         {
-                            smallReg[t][v] = capRe+"(?<base>"+stringToBeProcessed+")"+capRe;
+                            if(stringToBeProcessed!="")
+                                smallReg[t][v] = capRe+"(?<base>"+stringToBeProcessed+")"+capRe;
                             stringToBeProcessed = "";
                         }
                     }
