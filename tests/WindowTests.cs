@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
@@ -74,7 +75,7 @@ public class WindowTests
         File.WriteAllText(Path.Combine(dir, "empty.txt"), "");
         string saved = Path.Combine(dir, "out.xml");
 
-        PressRunESpotter("\"" + dir + "/page.html\" \"" + dir + "/notes.txt\" \"" + dir + "/empty.txt\"", saved);
+        Form1 form = PressRunESpotter("\"" + dir + "/page.html\" \"" + dir + "/notes.txt\" \"" + dir + "/empty.txt\"", saved);
 
         XmlDocument xml = new XmlDocument();
         xml.Load(saved);
@@ -93,11 +94,18 @@ public class WindowTests
         Assert.Equal("2", documents[1].SelectSingleNode("mentions-date/instance/@pos").Value);
         Assert.Equal("0", documents[2]["has-document-size"].InnerText);
         Assert.Equal(3, documents[2].ChildNodes.Count);
+
+        // each word and entity of the word tables has the weight table that constructHAL reads
+        BindingFlags field = BindingFlags.Instance | BindingFlags.NonPublic;
+        Hashtable weights = (Hashtable)typeof(Form1).GetField("wordHT", field).GetValue(form);
+        foreach (Hashtable words in ((Hashtable)typeof(Form1).GetField("wordIDToWordPageHT", field).GetValue(form)).Values)
+            foreach (string word in words.Values)
+                Assert.True(weights.Contains(word), word);
     }
 
     // Presses "Run ESpotter!" as a user does: each file dialog gets the next answer typed into its
     // file name box and confirmed, and each message box gets OK.
-    static void PressRunESpotter(params string[] answers)
+    static Form1 PressRunESpotter(params string[] answers)
     {
         Queue<string> queue = new Queue<string>(answers);
         using (Form1 form = new Form1())
@@ -118,6 +126,7 @@ public class WindowTests
             };
             timer.Start();
             ((Button)form.Controls["button1"]).PerformClick();
+            return form;
         }
     }
 

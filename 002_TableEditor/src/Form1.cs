@@ -215,13 +215,9 @@ namespace TableEditor
                                 }
                                 else
                                 {
-                                    // Only person, research and project findings get a weight
-                                    // table here. Other types keep whatever entry the word scan
-                                    // already made.
-                                    if (entityFoundwithPosition[i][j][a][0].ToLower() == "person" || entityFoundwithPosition[i][j][a][0].ToLower() == "research" || entityFoundwithPosition[i][j][a][0].ToLower() == "project")
-                                    {
-                                        wordHT.Add(entityFoundwithPosition[i][j][a][1].ToLower().Trim(), new Hashtable());
-                                    }
+                                    // Every entity written into the word table above gets a
+                                    // weight table, which constructHAL reads for each word.
+                                    wordHT.Add(entityFoundwithPosition[i][j][a][1].ToLower().Trim(), new Hashtable());
                                 }
                             }
                         }
@@ -241,6 +237,7 @@ namespace TableEditor
             Hashtable stopHT = new Hashtable();
             StreamReader stopReader = new StreamReader("d:\\stops.txt");
             string stops = stopReader.ReadToEnd();
+            stopReader.Close();
             string stopperString;
             // The stop list is one word per line. Entries are lower-cased and trimmed, and blank
             // lines and repeats are dropped before lookup.
@@ -849,7 +846,7 @@ namespace TableEditor
                                 // The first entry found anywhere in the text wins, so list order
                                 // matters. For example, "'s ocml" must come before "'s" to be
                                 // matched as a whole.
-                                String[] tmpString = new String[]{"dr ", "dr. ", "sir ", "professor ", "mr ", "mr. ", "prof. ", "mrs", "prof ", "'s ocml", "'s java", "'s", "professor. ", "prof "};
+                                String[] tmpString = new String[]{"dr ", "dr. ", "sir ", "professor ", "mr ", "mr. ", "prof. ", "mrs. ", "mrs ", "prof ", "'s ocml", "'s java", "'s", "professor. ", "prof "};
                                 // Maps a few lower-case single names to full names by position.
                                 // Both arrays must stay the same length and order.
                                 String[] emailName = new String[] { "alan", "bruno", "castell" };
