@@ -236,10 +236,8 @@ namespace ESpotterNER
             regString = this.composeRegString();
             regSegment = new Regex(regString,RegexOptions.Compiled);
 
-            // Overwritten on the next line; composeRegStringPN returns one row per entity type, so
-            // regPN and regStrPN both end up entityType.Length long, the same as
-            // dvTypeTable.Count.
-            regStrPN = new string[entityType.Length][];
+            // composeRegStringPN returns one row per entity type, so regPN and regStrPN are both
+            // entityType.Length long, the same as dvTypeTable.Count.
             regStrPN = this.composeRegStringPN();
             // Indexed by entity type position, then by chunk; a type whose pattern text was split
             // has several chunks.
@@ -263,14 +261,14 @@ namespace ESpotterNER
             Uri u = new Uri(urlAddress);
             string authority = u.Authority;
             char [] a = authority.ToCharArray();
-            int evenlimit = 0;
+            int dotCount = 0;
             int i;
             for (i=0; i<a.Length; i++)
             {
-                if(a[i]=='.')  evenlimit++;
+                if(a[i]=='.')  dotCount++;
             }
 
-            string [] eachAddr = new string[evenlimit+1];
+            string [] eachAddr = new string[dotCount+1];
             eachAddr[0] = authority;
 
             int j = 1;
@@ -898,7 +896,7 @@ namespace ESpotterNER
             cbPrecisionTable = new OleDbCommandBuilder[length];
 
             string urlname="", typename="";
-            string typeTablepname="";
+            string pnname="";
             string strSQL="";
             int i=0;
 
@@ -945,14 +943,14 @@ namespace ESpotterNER
                     this.daTypeTable.Fill(ds, typename);
                 }
 
-                if(typeTablepname != dr["PNTableVa"].ToString().Trim())
+                if(pnname != dr["PNTableVa"].ToString().Trim())
                 {
-                    typeTablepname = dr["PNTableVa"].ToString().Trim();
-                    this.PNTableName = typeTablepname;
-                    strSQL = "Select * From " + typeTablepname;
+                    pnname = dr["PNTableVa"].ToString().Trim();
+                    this.PNTableName = pnname;
+                    strSQL = "Select * From " + pnname;
                     this.daPNTable = new OleDbDataAdapter(strSQL, cn);
                     this.cbPNTable = new OleDbCommandBuilder(this.daPNTable);
-                    this.daPNTable.Fill(ds, typeTablepname);
+                    this.daPNTable.Fill(ds, pnname);
                 }
 
                 i++;
