@@ -750,7 +750,7 @@ namespace TableEditor
 
                 if (uniqueDocumentHT.Count >= threshold)
                 {
-                    frequentEntityArray.Add((uniqueEntity)uniqueEntityArraySource[i]);
+                    frequentEntityArray.Add(uniqueEntityArraySource[i]);
                 }
             }
 
@@ -1132,13 +1132,13 @@ namespace TableEditor
                                 // Attribute order matters: the first attribute is the entity text,
                                 // the second its position, and the third the alias, read only for
                                 // research findings when isResearchAlias is set.
-                                result[a][tmpIndex][tmpIndex2][1] = ((XmlNode)xn3.Attributes[0]).Value;
-                                result[a][tmpIndex][tmpIndex2][2] = ((XmlNode)xn3.Attributes[1]).Value;
+                                result[a][tmpIndex][tmpIndex2][1] = xn3.Attributes[0].Value;
+                                result[a][tmpIndex][tmpIndex2][2] = xn3.Attributes[1].Value;
                                 
                                 
                                 if ((isResearchAlias) && (entityType == "Research"))
                                 {
-                                    result[a][tmpIndex][tmpIndex2][3] = ((XmlNode)xn3.Attributes[2]).Value;
+                                    result[a][tmpIndex][tmpIndex2][3] = xn3.Attributes[2].Value;
                                 }
                                 else
                                 {
@@ -1233,7 +1233,7 @@ namespace TableEditor
                                     }
                                     else
                                     {
-                                        coocurrenceHT[tmpValueDoc] = (int.Parse(coocurrenceHT[tmpValueDoc].ToString()) + 1) as object;
+                                        coocurrenceHT[tmpValueDoc] = int.Parse(coocurrenceHT[tmpValueDoc].ToString()) + 1;
                                     }
                                 }
                             }

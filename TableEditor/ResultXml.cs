@@ -17,9 +17,7 @@ namespace TableEditor
 		}
 
 
-		public 
-			void 
-			WriteXml(
+		public void WriteXml(
 			string xmlfilename, 
 			string[][] webPages, 
 			string[][][][] entities, 
